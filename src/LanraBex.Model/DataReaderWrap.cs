@@ -35,14 +35,15 @@ namespace LanraBex.Model
         public abstract object Get(int index, object defaultValue, Type resultType);
 
         /// <summary>
-        /// 读取指定名称的字段的值，值为DBNull时返回default(T)。
+        /// 读取指定名称的字段的值，值为DBNull时返回default(T)；可空类型按其基础类型读取。
         /// </summary>
         /// <typeparam name="T">结果的类型</typeparam>
         /// <param name="name">字段名</param>
         /// <returns>字段的值</returns>
         public T Get<T>(string name)
         {
-            return (T)this.Get(this._innerReader.GetOrdinal(name), default(T), typeof(T));
+            Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            return (T)this.Get(this._innerReader.GetOrdinal(name), default(T), type);
         }
 
         public void Dispose()
