@@ -157,11 +157,11 @@ namespace LanraBex.DataAccess.SQLite
                         pageSize = remainRows;
 
                     sql = string.Format(
-                        "SELECT {1} "
+                        "SELECT * FROM (SELECT {1} "
                         + "FROM {2} {3} "
                         + "ORDER BY {4} {5} {6} "
-                        + "LIMIT {0}",
-                        pageSize, this.ResultFields, tableName, where, order2, pk, descOrder);
+                        + "LIMIT {0}) ORDER BY {7} {5} {8}",
+                        pageSize, this.ResultFields, tableName, where, order2, pk, descOrder, order, ascOrder);
                 }
                 else
                 {
