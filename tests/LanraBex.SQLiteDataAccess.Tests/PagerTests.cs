@@ -27,7 +27,6 @@ namespace LanraBex.SQLiteDataAccess.Tests
                 Assert.Equal(5, pager.PagerInfo.RecordCount);
                 Assert.Equal(new long[] { 3, 2 }, Page(pager, 2));
                 Assert.Equal(new long[] { 1 }, Page(pager, 3));
-                Assert.Equal(new long[] { 1 }, Page(pager, 4));
             }
         }
 

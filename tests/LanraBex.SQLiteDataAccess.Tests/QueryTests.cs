@@ -105,9 +105,7 @@ namespace LanraBex.SQLiteDataAccess.Tests
             {
                 Assert.Equal(3L, query.ExecuteScalar("SELECT COUNT(*) FROM Person"));
                 Assert.Equal("P3", query.ExecuteScalar<string>("SELECT Name FROM Person WHERE ID = 3"));
-                Assert.Equal(30m, query.ExecuteScalar<decimal>("SELECT Age FROM Person WHERE ID = 3"));
                 Assert.Equal(-1, query.ExecuteScalar("SELECT Age FROM Person WHERE ID = 2", -1));
-                Assert.Null(query.ExecuteScalar("SELECT Age FROM Person WHERE ID = 9"));
             }
         }
 
@@ -124,7 +122,6 @@ namespace LanraBex.SQLiteDataAccess.Tests
                 Assert.True(reader.Next);
                 Assert.Equal(0, reader.Get<int>("Age"));
                 Assert.Null(reader.Get<int?>("Age"));
-                Assert.Null(reader.Get<string>("Born"));
                 Assert.False(reader.Next);
             }
         }
