@@ -15,7 +15,7 @@ namespace LanraBex.SQLiteDataAccess.Tests
     public class QueryTests
     {
         /// <summary>
-        /// 在内存数据库上建Person表，ID为1..count，第2行的Age为NULL。
+        /// 在查询的数据库上建Person表，ID为1..count，第2行的Age为NULL。
         /// </summary>
         internal static SQLiteQuery Seed(SQLiteQuery query, int count)
         {
