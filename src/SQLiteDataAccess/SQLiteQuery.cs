@@ -385,7 +385,7 @@ namespace LanraBex.DataAccess.SQLite
             if (result == null || result == DBNull.Value) return defaultValue;
            
             // 比较常见的也放到上面，一般就只有这些类型吧
-            switch (Type.GetTypeCode(typeof(T)))
+            switch (Type.GetTypeCode(Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)))
             {
                 case TypeCode.Boolean:
                     return (T)(object)Convert.ToBoolean(result);

@@ -104,6 +104,7 @@ namespace LanraBex.SQLiteDataAccess.Tests
             using (SQLiteQuery query = Memory(3))
             {
                 Assert.Equal(3L, query.ExecuteScalar("SELECT COUNT(*) FROM Person"));
+                Assert.Equal(3, query.ExecuteScalar<int?>("SELECT COUNT(*) FROM Person"));
                 Assert.Equal("P3", query.ExecuteScalar<string>("SELECT Name FROM Person WHERE ID = 3"));
                 Assert.Equal(-1, query.ExecuteScalar("SELECT Age FROM Person WHERE ID = 2", -1));
             }
