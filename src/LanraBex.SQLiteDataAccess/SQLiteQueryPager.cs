@@ -105,25 +105,25 @@ namespace LanraBex.DataAccess.SQLite
             string pk = PrimaryKey;
             bool hasTotalRecord = PagerInfo.RecordCount.HasValue;
 
-            string ascOrder;
-            string descOrder;
+            string pkOrder;
+            string reversePkOrder;
             switch (PKOrderType)
             {
                 case DataOrderType.Assend:
-                    ascOrder = "ASC";
-                    descOrder = "DESC";
+                    pkOrder = "ASC";
+                    reversePkOrder = "DESC";
                     break;
                 case DataOrderType.Desend:
                 default:
-                    ascOrder = "DESC";
-                    descOrder = "ASC";
+                    pkOrder = "DESC";
+                    reversePkOrder = "ASC";
                     break;
             }
 
             string tableName = GetSafeObjectName(TableName);
             string where = string.IsNullOrEmpty(WhereString) ? string.Empty : " WHERE " + WhereString;
             string order = OrderFields.Count > 0 ? this.GetOrderString() + "," : string.Empty;
-            string order2 = OrderFields.Count > 0 ? this.GetOrderString(true) + "," : string.Empty;
+            string reverseOrder = OrderFields.Count > 0 ? this.GetOrderString(true) + "," : string.Empty;
 
 
             int remainRows;
@@ -147,7 +147,7 @@ namespace LanraBex.DataAccess.SQLite
                     + "FROM {2} {3} "
                     + "ORDER BY {4} {5} {6} "
                     + "LIMIT {0}",
-                    pageSize, this.ResultFields, tableName, where, order, pk, ascOrder);
+                    pageSize, this.ResultFields, tableName, where, order, pk, pkOrder);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace LanraBex.DataAccess.SQLite
                         + "FROM {2} {3} "
                         + "ORDER BY {4} {5} {6} "
                         + "LIMIT {0}) ORDER BY {7} {5} {8}",
-                        pageSize, this.ResultFields, tableName, where, order2, pk, descOrder, order, ascOrder);
+                        pageSize, this.ResultFields, tableName, where, reverseOrder, pk, reversePkOrder, order, pkOrder);
                 }
                 else
                 {
@@ -170,7 +170,7 @@ namespace LanraBex.DataAccess.SQLite
                         + "FROM {3} {4} "
                         + "ORDER BY {5} {6} {7} "
                         + "LIMIT {1}, {0}",
-                        pageSize, (currentPageIndex - 1) * pageSize, this.ResultFields, tableName, where, order, pk, ascOrder);
+                        pageSize, (currentPageIndex - 1) * pageSize, this.ResultFields, tableName, where, order, pk, pkOrder);
                 }
             }
 
@@ -226,8 +226,8 @@ namespace LanraBex.DataAccess.SQLite
             }
 
             sql = this.BuildSqlString();
-            XSQLiteDbReader resule = this.Query.ExecuteReader(sql);
-            return resule;
+            XSQLiteDbReader result = this.Query.ExecuteReader(sql);
+            return result;
         }
 
         public DataSet ExecutePageDataSet()
